@@ -72,7 +72,7 @@ namespace PH_FireTV.Tests
         {
             string log = Path.Combine(folder, "adb.log");
             var clock = Stopwatch.StartNew();
-            string[] lines = File.Exists(log) ? File.ReadAllLines(log) : new string[0];
+            string[] lines = new string[0];
             while (!lines.Contains(line) && clock.ElapsedMilliseconds < 10000)
             {
                 Thread.Sleep(50);
