@@ -87,8 +87,6 @@ namespace PH_FireTV
 
         public Int16 PHPI_Enable()
         {
-            iStatus = 1;
-
             // cmd.exe runs in sADBpath so the bare "adb" in each line can be found in that folder.
             process = new Process();
             process.StartInfo.FileName = "cmd.exe";
@@ -101,6 +99,8 @@ namespace PH_FireTV
             process.StartInfo.CreateNoWindow = true;
             process.Start();
             sw = process.StandardInput;
+            // Enabled only once the child has started, so a failed start leaves commands refused.
+            iStatus = 1;
             if (bKill == true)
             {
                 sw.WriteLine("adb kill-server"); // just in case
@@ -304,7 +304,8 @@ namespace PH_FireTV
                         }
                         else if((x >= 40) && (x <= 41))
                         {
-                            x += 31;
+                            // '(' and ')' give the keypad parenthesis codes 162 and 163.
+                            x += 122;
                         }
                         else if(x == 42)
                         {
