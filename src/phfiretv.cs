@@ -291,7 +291,7 @@ namespace PH_FireTV
                     sData2 = sData2.ToLower();
                     for (int i = 0; i < sData2.Length; i++)
                     {
-                        x = sData2.Substring(i, 1)[0];
+                        x = sData2[i];
                         // Letters 'a' to 'z' (97 to 122) drop by 68, so 'a' gives 29 and 'z' gives
                         // 54.
                         if((x >= 97) && (x <= 122))
